@@ -1182,9 +1182,9 @@ namespace QuickDraw {
         public static void SolidSphere(Vector3 center, float radius, Color32 color) {
             if (Renderer.Settings.SphereMesh == null) throw new Exception("Sphere Mesh is not specified in Quick Draw settings.");
             Vector3 scale;
-            scale.x = radius;
-            scale.y = radius;
-            scale.z = radius;
+            scale.x = radius * 2;
+            scale.y = radius * 2;
+            scale.z = radius * 2;
             SolidMesh(Renderer.Settings.SphereMesh, center, Quaternion.identity, scale, color);
         }
 #endregion 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
+using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine;
 
 namespace QuickDraw
@@ -35,6 +36,14 @@ namespace QuickDraw
                 *(T*) pointer = *source;
                 pointer += destinationStride;
             }
+        }
+
+        public unsafe void AppendMany(int count, Line* lines, int matrixIndex)
+        {
+            lineBuffer.EnsureExtraSpace(count);
+            UnsafeUtility.MemCpy(lineBuffer.firstFree, lines, sizeof(Line) * count);
+            MemReplicateStride(&lineBuffer.firstFree->matrixIndex, sizeof(Line), &matrixIndex, count);
+            lineBuffer.Count += count;
         }
 
         private void RecreateMaterial()

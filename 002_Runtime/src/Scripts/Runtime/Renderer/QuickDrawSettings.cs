@@ -324,7 +324,7 @@ namespace QuickDraw
 
             for (int i = 0; i < icons.Length; i++)
             {
-                Graphics.CopyTexture(icons[i], 0, 0, newIconArray, i, mipLevel: 0);
+                Graphics.CopyTexture(icons[i], 0, 0, newIconArray, i, dstMip: 0);
             }
 
             newIconArray.name = ICON_ARRAY_NAME;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using static UnityEngine.Mathf;
 using static QuickDraw.QDraw;
+using Color = UnityEngine.Color;
 
 namespace QuickDraw.Samples
 {

@@ -158,7 +158,7 @@ namespace QuickDraw.Samples
                        break;
                     }
                 }
-                File.AppendAllLines("i:/results.txt", new[] { benchmarkResult });
+                File.AppendAllLines("results.txt", new[] { benchmarkResult });
                 UnityEngine.Debug.Log(benchmarkResult);
             }
         }

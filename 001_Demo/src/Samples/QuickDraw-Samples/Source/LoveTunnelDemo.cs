@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 using static QuickDraw.QDraw;
+using Color = UnityEngine.Color;
 
 namespace QuickDraw.Samples
 {

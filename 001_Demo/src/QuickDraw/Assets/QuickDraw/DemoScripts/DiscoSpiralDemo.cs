@@ -46,7 +46,7 @@ namespace QuickDraw.Samples
             }
 
             spectrumData = new float[columns];
-            wasapiAudio = new WasapiAudio.WasapiAudio(WasapiAudio.WasapiCaptureType.Loopback, columns, WasapiAudio.Core.ScalingStrategy.Linear, 100, 20000, null, data => spectrumData = data);
+            wasapiAudio = new WasapiAudio.WasapiAudio(WasapiAudio.WasapiCaptureType.Loopback, columns, WasapiAudio.Core.ScalingStrategy.Linear, 100, 20000, null, data => spectrumData = data.Select(value => value * 4).ToArray());
             wasapiAudio.StartListen();
         }
 
@@ -58,11 +58,6 @@ namespace QuickDraw.Samples
         void Update()
         {
             QDraw.Matrix = transform.localToWorldMatrix;
-
-            for (int i = 0; i < spectrumData.Length; i++)
-            {
-                spectrumData[i] *= 4;
-            }
 
             averageLevel = Mathf.SmoothDamp(averageLevel, spectrumData.Sum() / spectrumData.Length, ref velocity, 0.1f);
 

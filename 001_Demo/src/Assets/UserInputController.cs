@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace QuickDraw.Samples
+{
+    internal class UserInputController : MonoBehaviour
+    {
+        public DemoBase demoBase;
+    }
+}

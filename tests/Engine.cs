@@ -67,8 +67,5 @@ namespace QuickDraw.Tests
 
         public static string Text(this List<DrawCall> draws) =>
             new string(draws.Draw("Char").Items<CharItem>().Select(c => (char)c.charIndex).ToArray());
-
-        public static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-4f) =>
-            Assert.True((expected - actual).magnitude < tolerance, $"expected {expected}, got {actual}");
     }
 }

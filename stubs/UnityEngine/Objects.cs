@@ -98,7 +98,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         internal bool isActiveAndEnabled => gameObject.activeInHierarchy && (!(this is Behaviour b) || b.enabled);
     }
 

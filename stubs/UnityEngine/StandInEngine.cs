@@ -79,6 +79,7 @@ namespace UnityEngine
             keysDown.UnionWith(keysNextFrame);
             keysNextFrame.Clear();
 
+            var waiting = coroutines.ToList(); // Those started this frame wait for the next one.
             var behaviours = Running(true);
             foreach (var behaviour in behaviours.Where(b => !b.started && b.isActiveAndEnabled))
             {
@@ -91,7 +92,7 @@ namespace UnityEngine
             if (Application.isPlaying)
             {
                 RunInvokes();
-                foreach (var coroutine in coroutines.ToList())
+                foreach (var coroutine in waiting)
                     Step(coroutine);
             }
             RunSceneOperations();
@@ -470,7 +471,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name { get; }
-        public bool isLoaded => StandInEngine.loadedScenes.Contains(this);
         internal bool IsValid() => handle != 0;
 
         public GameObject[] GetRootGameObjects()

@@ -180,11 +180,6 @@ namespace UnityEngine
             m10 * p.x + m11 * p.y + m12 * p.z + m13,
             m20 * p.x + m21 * p.y + m22 * p.z + m23);
 
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-            m00 * v.x + m01 * v.y + m02 * v.z,
-            m10 * v.x + m11 * v.y + m12 * v.z,
-            m20 * v.x + m21 * v.y + m22 * v.z);
-
         // General inverse by Gauss-Jordan elimination; a singular matrix gives zero.
         public Matrix4x4 inverse
         {
@@ -266,7 +261,7 @@ namespace UnityEngine
             m_Extents = size * 0.5f;
         }
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 center => m_Center;
         public Vector3 extents => m_Extents;
         public Vector3 size => m_Extents * 2f;
         public Vector3 min => m_Center - m_Extents;

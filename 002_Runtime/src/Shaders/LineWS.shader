@@ -12,17 +12,6 @@ Shader "QuickDraw/LineWS"
         CGINCLUDE
         #include "QuickDraw.cginc"
 
-        struct QD_Line
-        {
-            float3 start;
-            float startWidth;
-            float3 end;
-            float endWidth;
-            uint startColor;
-            uint endColor;
-            uint matrixIndex;
-        };
-
         StructuredBuffer<QD_Line> _Items;
 
         [maxvertexcount(4)]

@@ -11,6 +11,18 @@ float _QD_PixelSizeMultiplier;
 float _QD_MaxPoint3DPixelWidth;
 float _QD_MaxIcon3DPixelWidth;
 
+// Line in BufferTypes.cs, read by both line shaders.
+struct QD_Line
+{
+    float3 start;
+    float startWidth;
+    float3 end;
+    float endWidth;
+    uint startColor;
+    uint endColor;
+    uint matrixIndex;
+};
+
 struct QD_Vertex
 {
     uint id : TEXCOORD0;

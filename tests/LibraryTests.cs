@@ -230,9 +230,10 @@ namespace QuickDraw.Tests
             var vertices = Engine.Frame(() => QDraw.SolidTriangle(a, b, c, Color.red, Color.green, Color.blue)).Draw("Triangle").Items<VertexItem>();
             Assert.Equal(new[] { a, b, c }, vertices.Select(v => v.position));
             Assert.Equal(new Color32[] { Color.red, Color.green, Color.blue }, vertices.Select(v => v.color));
-            var sphere = Engine.Frame(() => QDraw.SolidSphere(a, 2)).Draw("Triangle", 2).Items<VertexItem>();
+            var sphereDraw = Engine.Frame(() => QDraw.SolidSphere(a, 2)).Draw("Triangle", 2);
+            var sphere = sphereDraw.Items<VertexItem>();
             var matrices = new Matrix4x4[2];
-            Engine.Frame(() => QDraw.SolidSphere(a, 2)).Draw("Triangle", 2).Buffers["_QD_Matrices"].GetData(matrices);
+            sphereDraw.Buffers["_QD_Matrices"].GetData(matrices);
             Assert.All(sphere, v => Assert.Equal(2f, (matrices[v.matrixIndex].MultiplyPoint3x4(v.position) - a).magnitude, 4));
         }
 

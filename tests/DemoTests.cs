@@ -33,7 +33,7 @@ namespace QuickDraw.Tests
             }
             Assert.All(points, p => Assert.Equal(-6f, p.width));
             Assert.Equal(5032, draws.Count("LineSS"));
-            Assert.Empty(draws.Where(d => d.Pass == 1));
+            Assert.DoesNotContain(draws, d => d.Pass == 1);
         }
 
         [Fact]
@@ -176,7 +176,7 @@ namespace QuickDraw.Tests
             var draws = Engine.Scene("FractalTree", 2);
 
             Assert.Equal((1365, 96, 38), (draws.Count("LineWS"), draws.Count("Triangle"), draws.Count("LineSS")));
-            Assert.Empty(draws.Where(d => d.Pass == 1));
+            Assert.DoesNotContain(draws, d => d.Pass == 1);
         }
 
         [Fact]

@@ -116,10 +116,11 @@ namespace QuickDraw.Tests
         public void SimplexNoiseIsSeededBoundedAndSumsItsOctaves()
         {
             var noise = new SimplexNoise(7);
-            var values = Enumerable.Range(0, 2000).Select(i => noise.GetValue(i * 0.37f, i * -0.11f, i * 0.05f)).ToArray();
+            float[] Sample(SimplexNoise n) => Enumerable.Range(0, 2000).Select(i => n.GetValue(i * 0.37f, i * -0.11f, i * 0.05f)).ToArray();
+            var values = Sample(noise);
 
-            Assert.Equal(values, Enumerable.Range(0, 2000).Select(i => new SimplexNoise(7).GetValue(i * 0.37f, i * -0.11f, i * 0.05f)));
-            Assert.NotEqual(values, Enumerable.Range(0, 2000).Select(i => new SimplexNoise(8).GetValue(i * 0.37f, i * -0.11f, i * 0.05f)));
+            Assert.Equal(values, Sample(new SimplexNoise(7)));
+            Assert.NotEqual(values, Sample(new SimplexNoise(8)));
             Assert.All(values, v => Assert.InRange(v, -1f, 1f));
             Assert.True(values.Max() > 0.5f && values.Min() < -0.5f);
 

@@ -63,7 +63,7 @@ namespace QuickDraw.Tests
                 Assert.StartsWith("Batched Points (300 per millisecond)", draws.Text());
 
                 for (int frame = 0; frame < 2000 && StandInEngine.Log.Count == 0; frame++)
-                    StandInEngine.RunFrame();
+                    Engine.Run();
                 var log = Assert.Single(StandInEngine.Log);
                 Assert.Matches(@"^Log: 0; Batched Points; \d+$", log);
                 Assert.Equal(log.Substring("Log: ".Length), File.ReadAllLines(Path.Combine(directory, "results.txt")).Single());
@@ -138,7 +138,7 @@ namespace QuickDraw.Tests
             StandInEngine.Reset();
             StandInEngine.SetPlaying(false);
             StandInEngine.LoadScene("Track");
-            StandInEngine.RunFrame();
+            Engine.Run();
             draws = StandInEngine.Draws;
             Assert.Equal(Find<Track>().waypoints.Select(w => w.position), draws.Draw("Point").Items<PointItem>().Select(p => p.center));
             Assert.Equal((64, 16), (draws.Count("LineSS"), draws.Count("LineWS")));
@@ -148,7 +148,7 @@ namespace QuickDraw.Tests
         public void VectorFieldDrawsArrowsAndMovesItsParticles()
         {
             var first = Engine.Scene("VectorField", 1).Draw("BatchedPoints").Items<Vector3>("_Positions");
-            StandInEngine.RunFrame();
+            Engine.Run();
             var draws = StandInEngine.Draws;
 
             Assert.Equal(2 * 30 * 30, draws.Count("LineWS"));
@@ -176,6 +176,7 @@ namespace QuickDraw.Tests
             var draws = Engine.Scene("FractalTree", 2);
 
             Assert.Equal((1365, 96, 38), (draws.Count("LineWS"), draws.Count("Triangle"), draws.Count("LineSS")));
+            Assert.All(draws.Draw("Icon").Items<IconItem>(), leaf => Assert.Equal(1u, leaf.index)); // chestnut-leaf
             Assert.DoesNotContain(draws, d => d.Pass == 1);
         }
 
@@ -204,7 +205,7 @@ namespace QuickDraw.Tests
                     for (int i = 0; i < 200; i++)
                     {
                         Thread.Sleep(10);
-                        StandInEngine.RunFrame();
+                        Engine.Run();
                         int quads = StandInEngine.Draws.Count("Triangle") / 6;
                         if (done(quads))
                             return quads;
@@ -229,8 +230,9 @@ namespace QuickDraw.Tests
 
             var lines = draws.Draw("LineWS").Items<Line>();
             Assert.Equal(12 * 21, lines.Length);
-            Assert.Contains(lines, l => Math.Abs(l.start.magnitude - 1) > 0.01f);
-            Assert.All(lines, l => Assert.True((l.start - l.end).magnitude < 0.5f));
+            // Undistorted, every point lies on the octahedron (|x| + |y| + |z| = 1) and no segment is empty.
+            Assert.True(lines.Count(l => Math.Abs(Math.Abs(l.start.x) + Math.Abs(l.start.y) + Math.Abs(l.start.z) - 1) > 0.01f) > lines.Length / 2);
+            Assert.All(lines, l => Assert.InRange((l.start - l.end).magnitude, 1e-4f, 0.5f));
         }
 
         [Fact]
@@ -248,7 +250,7 @@ namespace QuickDraw.Tests
         {
             var before = Engine.Scene("LorenzAttractor", 10).Count("LineWS");
             for (int i = 0; i < 10; i++)
-                StandInEngine.RunFrame();
+                Engine.Run();
 
             Assert.True(StandInEngine.Draws.Count("LineWS") > before);
             var demo = Find<LorenzAttractorDemo>();
@@ -266,7 +268,7 @@ namespace QuickDraw.Tests
             Assert.Contains(draws.Draw("LineSS").Items<Line>(), l => l.startColor.Equals((Color32)Color.blue));
 
             for (int i = 0; i < 700; i++)
-                StandInEngine.RunFrame();
+                Engine.Run();
             Assert.Equal(10000, StandInEngine.Draws.Count("Point"));
             Assert.True(StandInEngine.Draws.Count("Triangle") > 0);
         }
@@ -280,7 +282,7 @@ namespace QuickDraw.Tests
             {
                 if (frame % 30 == 2)
                     StandInEngine.PressKey(KeyCode.Space);
-                StandInEngine.RunFrame();
+                Engine.Run();
             }
 
             Assert.Equal(120f, BpmMeter.LastBeatsPerMinute, 1);
@@ -317,6 +319,7 @@ namespace QuickDraw.Tests
             Assert.Equal(100, draws.Count("Point"));
             Assert.Equal(9 + 90 * 2 + 3, draws.Count("Char"));
             Assert.Equal(99, draws.Draw("LineWS").Items<Line>().Count(l => l.startWidth == 0.02f));
+            Assert.Equal(new uint[] { 2, 3, 4 }, draws.Draw("Icon").Items<IconItem>().Select(i => i.index)); // house, checkered-flag, bus
         }
 
         [Fact]
@@ -330,7 +333,7 @@ namespace QuickDraw.Tests
 
             controller.NextScene();
             for (int i = 0; i < 70; i++)
-                StandInEngine.RunFrame();
+                Engine.Run();
             Assert.IsType<GalleryDemo>(input.demoBase);
             Assert.Empty(Resources.FindObjectsOfTypeAll<HelloWorldDemo>());
             Assert.Equal("Gallery", controller.leftText.text);
@@ -339,20 +342,20 @@ namespace QuickDraw.Tests
             var canvas = Find<HelpPanel>().GetComponent<Canvas>();
             bool[] Hidden() => new[] { !canvas.enabled, !controller.header.gameObject.activeSelf, !controller.footer.gameObject.activeSelf };
             StandInEngine.PressKey(KeyCode.H);
-            StandInEngine.RunFrame();
+            Engine.Run();
             Assert.Equal(new[] { true, false, false }, Hidden());
             StandInEngine.PressKey(KeyCode.H);
-            StandInEngine.RunFrame();
+            Engine.Run();
             Assert.Equal(new[] { true, true, true }, Hidden());
             StandInEngine.PressKey(KeyCode.H);
-            StandInEngine.RunFrame();
+            Engine.Run();
             Assert.Equal(new[] { false, false, false }, Hidden());
 
             StandInEngine.PressKey(KeyCode.V);
-            StandInEngine.RunFrame();
+            Engine.Run();
             Assert.Equal(0, QualitySettings.vSyncCount);
             StandInEngine.PressKey(KeyCode.V);
-            StandInEngine.RunFrame();
+            Engine.Run();
             Assert.Equal(1, QualitySettings.vSyncCount);
             Assert.Empty(StandInEngine.Log);
         }

@@ -34,8 +34,7 @@ namespace QuickDraw.Tests
             _ = QDraw.PixelSizeMultiplier;
             Script.update = update;
             new GameObject("Script").AddComponent<Script>();
-            StandInEngine.RunFrame();
-            return StandInEngine.Draws;
+            return Run();
         }
 
         // Builds a scene with the example's own code and runs frames; beforeFrame gets each frame's number.
@@ -47,8 +46,17 @@ namespace QuickDraw.Tests
             for (int frame = 1; frame <= frames; frame++)
             {
                 beforeFrame?.Invoke(frame);
-                StandInEngine.RunFrame();
+                Run();
             }
+            return StandInEngine.Draws;
+        }
+
+        // Runs frames. Unity only logs what a script throws (an Assert in an Update too): here it fails the test.
+        public static List<DrawCall> Run(int frames = 1)
+        {
+            for (int frame = 0; frame < frames; frame++)
+                StandInEngine.RunFrame();
+            Assert.DoesNotContain(StandInEngine.Log, line => line.StartsWith("Exception"));
             return StandInEngine.Draws;
         }
 

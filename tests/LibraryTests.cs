@@ -123,7 +123,7 @@ namespace QuickDraw.Tests
             var draws = Engine.Frame(() =>
             {
                 QDraw.Icon(0, a, 32);
-                QDraw.Icon3D("defaultIcon", b, 0.5f, Color.red);
+                QDraw.Icon3D("house", b, 0.5f, Color.red);
                 QDraw.Icon3D(0, c, Vector3.forward, Vector3.up, 0.5f);
             });
 
@@ -134,8 +134,8 @@ namespace QuickDraw.Tests
             Assert.Equal((Color32)Color.red, icons[1].color);
             Assert.Equal((Vector3.zero, Vector3.forward), (icons[1].normal, icons[2].normal));
             Assert.Equal(Vector3.up, icons[2].up);
-            Assert.All(icons, i => Assert.Equal(0u, i.index));
-            Assert.Equal(1, ((Texture2DArray)draw.Textures["_Icons"]).depth);
+            Assert.Equal(new uint[] { 0, 2, 0 }, icons.Select(i => i.index));
+            Assert.Equal(5, ((Texture2DArray)draw.Textures["_Icons"]).depth); // the settings asset's icons
             Assert.Equal(0, QDraw.GetIconIndexByName("defaultIcon"));
         }
 
@@ -166,7 +166,6 @@ namespace QuickDraw.Tests
         [Fact]
         public void WireShapes()
         {
-            var camera = new GameObject("Camera").AddComponent<Camera>();
             void Expect(int screenLines, int worldLines, Action draw)
             {
                 var draws = Engine.Frame(draw);
@@ -190,7 +189,7 @@ namespace QuickDraw.Tests
             Expect(10, 0, () => QDraw.Grid(a, b, c, 4));
             Expect(12, 0, () => QDraw.Cube(a, Vector3.one));
             Expect(12, 0, () => QDraw.Bounds(new Bounds(a, Vector3.one)));
-            Expect(12, 0, () => QDraw.Frustum(camera));
+            Expect(12, 0, () => QDraw.Frustum(new GameObject("Camera").AddComponent<Camera>()));
             Expect(3, 3, () => QDraw.Pivot(a, Vector3.right, Vector3.up, 1));
             Expect(1, 1, () => QDraw.Arrow(a, b));
             Expect(3, 4, () =>
@@ -262,7 +261,7 @@ namespace QuickDraw.Tests
             QDraw.ResetAllSettingsToDefault();
             Assert.Equal((1f, true, float.PositiveInfinity), (QDraw.PixelSizeMultiplier, QDraw.AlphaFadeOut, QDraw.MaxIcon3DPixelSize));
             Script.update = () => QDraw.Line(a, b);
-            StandInEngine.RunFrame();
+            Engine.Run();
             draw = StandInEngine.Draws.Draw("LineSS");
             Assert.Equal(((Color32)Color.white, 1f), (draw.Items<Line>()[0].startColor, draw.Items<Line>()[0].startWidth));
             Assert.Contains("AlphaFadeOut", draw.Keywords);
@@ -276,7 +275,7 @@ namespace QuickDraw.Tests
             Script.update = () => QDraw.Point(a, 3, Color.red);
             new GameObject("Script").AddComponent<Script>();
             Assert.Empty(Resources.FindObjectsOfTypeAll<QuickDrawRenderer>());
-            StandInEngine.RunFrame();
+            Engine.Run();
 
             var renderer = Assert.Single(Resources.FindObjectsOfTypeAll<QuickDrawRenderer>());
             Assert.Equal(HideFlags.HideAndDontSave, renderer.gameObject.hideFlags);
@@ -284,11 +283,11 @@ namespace QuickDraw.Tests
             Assert.Equal(a, StandInEngine.Draws.Draw("Point").Items<PointItem>().Single().center);
 
             Script.update = null;
-            StandInEngine.RunFrame();
+            Engine.Run();
             Assert.Empty(StandInEngine.Draws);
 
             Script.update = () => QDraw.Point(b);
-            StandInEngine.RunFrame();
+            Engine.Run();
             var draw = StandInEngine.Draws.Draw("Point");
             var point = draw.Items<PointItem>().Single();
             Assert.Equal((b, -4f, (Color32)Color.white, 0u), (point.center, point.width, point.color, point.matrixIndex));

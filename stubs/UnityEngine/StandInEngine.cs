@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -438,20 +439,54 @@ namespace UnityEngine
 
     public static class Resources
     {
-        // Loads a texture from a file under the Resources folder beside the build; its size is read from the PNG header.
+        static readonly string root = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        // Loads from the files under the Resources folder beside the build: a texture from its PNG, or a ScriptableObject
+        // from its .asset, each texture reference in it (one, or a list of them) set to the PNG whose .meta has its guid.
         public static T Load<T>(string path) where T : Object
         {
-            if (!typeof(T).IsAssignableFrom(typeof(Texture2D)))
+            var file = System.IO.Path.Combine(root, path);
+            if (typeof(T).IsAssignableFrom(typeof(Texture2D)))
+                return LoadTexture(file + ".png") as T;
+            if (!typeof(ScriptableObject).IsAssignableFrom(typeof(T)) || !System.IO.File.Exists(file + ".asset"))
                 return null;
-            var file = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", path + ".png");
-            if (!System.IO.File.Exists(file))
+            var asset = ScriptableObject.CreateInstance(typeof(T));
+            var references = new Dictionary<string, List<Texture2D>>();
+            string name = null;
+            foreach (var line in System.IO.File.ReadLines(file + ".asset"))
+            {
+                var match = Regex.Match(line, @"^  (?:(?<name>\w+):(?: \{fileID: \d+, guid: (?<guid>\w+).*)?|- \{fileID: \d+, guid: (?<guid>\w+).*)$");
+                if (!match.Success)
+                    continue;
+                if (match.Groups["name"].Success)
+                    references[name = match.Groups["name"].Value] = new List<Texture2D>();
+                if (match.Groups["guid"].Success)
+                    references[name].Add(LoadTexture(TextureFileByGuid(match.Groups["guid"].Value)));
+            }
+            foreach (var reference in references)
+            {
+                var field = typeof(T).GetField(reference.Key, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null)
+                    field.SetValue(asset, field.FieldType.IsArray ? reference.Value.ToArray() : reference.Value.Single());
+            }
+            return asset as T;
+        }
+
+        static string TextureFileByGuid(string guid) => System.IO.Directory.EnumerateFiles(root, "*.png.meta", System.IO.SearchOption.AllDirectories)
+            .Where(meta => System.IO.File.ReadLines(meta).Contains("guid: " + guid))
+            .Select(meta => meta.Substring(0, meta.Length - ".meta".Length)).FirstOrDefault();
+
+        // Its size is read from the PNG header.
+        static Texture2D LoadTexture(string file)
+        {
+            if (file == null || !System.IO.File.Exists(file))
                 return null;
             var header = new byte[24];
             using (var stream = System.IO.File.OpenRead(file))
                 stream.ReadExactly(header, 0, header.Length);
             int width = header[16] << 24 | header[17] << 16 | header[18] << 8 | header[19];
             int height = header[20] << 24 | header[21] << 16 | header[22] << 8 | header[23];
-            return new Texture2D(width, height) { name = System.IO.Path.GetFileName(path) } as T;
+            return new Texture2D(width, height) { name = System.IO.Path.GetFileNameWithoutExtension(file) };
         }
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => StandInEngine.AllComponents().OfType<T>().ToArray();

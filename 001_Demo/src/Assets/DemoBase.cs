@@ -4,7 +4,7 @@ namespace QuickDraw.Samples
 {
     internal class DemoBase : MonoBehaviour
     {
-        private const float AutoRotationSpeed = 10f; // Degrees per second
+        private const float AUTO_ROTATION_SPEED = 10f; // Degrees per second
 
         public bool UseAutoRotation { get; set; } = true;
 
@@ -14,7 +14,7 @@ namespace QuickDraw.Samples
             var mainCamera = Camera.main;
             if (UseAutoRotation && mainCamera != null)
             {
-                mainCamera.transform.RotateAround(transform.position, Vector3.up, AutoRotationSpeed * Time.deltaTime);
+                mainCamera.transform.RotateAround(transform.position, Vector3.up, AUTO_ROTATION_SPEED * Time.deltaTime);
             }
         }
     }

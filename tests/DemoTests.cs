@@ -138,8 +138,7 @@ namespace QuickDraw.Tests
             StandInEngine.Reset();
             StandInEngine.SetPlaying(false);
             StandInEngine.LoadScene("Track");
-            Engine.Run();
-            draws = StandInEngine.Draws;
+            draws = Engine.Run();
             Assert.Equal(Find<Track>().waypoints.Select(w => w.position), draws.Draw("Point").Items<PointItem>().Select(p => p.center));
             Assert.Equal((64, 16), (draws.Count("LineSS"), draws.Count("LineWS")));
         }
@@ -148,8 +147,7 @@ namespace QuickDraw.Tests
         public void VectorFieldDrawsArrowsAndMovesItsParticles()
         {
             var first = Engine.Scene("VectorField", 1).Draw("BatchedPoints").Items<Vector3>("_Positions");
-            Engine.Run();
-            var draws = StandInEngine.Draws;
+            var draws = Engine.Run();
 
             Assert.Equal(2 * 30 * 30, draws.Count("LineWS"));
             var particles = draws.Draw("BatchedPoints").Items<Vector3>("_Positions");
@@ -249,8 +247,7 @@ namespace QuickDraw.Tests
         public void LorenzAttractorGrowsItsCurve()
         {
             var before = Engine.Scene("LorenzAttractor", 10).Count("LineWS");
-            for (int i = 0; i < 10; i++)
-                Engine.Run();
+            Engine.Run(10);
 
             Assert.True(StandInEngine.Draws.Count("LineWS") > before);
             var demo = Find<LorenzAttractorDemo>();
@@ -267,8 +264,7 @@ namespace QuickDraw.Tests
             draws = Engine.Scene("LoveTunnel", 90);
             Assert.Contains(draws.Draw("LineSS").Items<Line>(), l => l.startColor.Equals((Color32)Color.blue));
 
-            for (int i = 0; i < 700; i++)
-                Engine.Run();
+            Engine.Run(700);
             Assert.Equal(10000, StandInEngine.Draws.Count("Point"));
             Assert.True(StandInEngine.Draws.Count("Triangle") > 0);
         }
@@ -332,8 +328,7 @@ namespace QuickDraw.Tests
             Assert.Equal("Quick Draw", StandInEngine.Draws.Text());
 
             controller.NextScene();
-            for (int i = 0; i < 70; i++)
-                Engine.Run();
+            Engine.Run(70);
             Assert.IsType<GalleryDemo>(input.demoBase);
             Assert.Empty(Resources.FindObjectsOfTypeAll<HelloWorldDemo>());
             Assert.Equal("Gallery", controller.leftText.text);

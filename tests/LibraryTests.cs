@@ -261,8 +261,7 @@ namespace QuickDraw.Tests
             QDraw.ResetAllSettingsToDefault();
             Assert.Equal((1f, true, float.PositiveInfinity), (QDraw.PixelSizeMultiplier, QDraw.AlphaFadeOut, QDraw.MaxIcon3DPixelSize));
             Script.update = () => QDraw.Line(a, b);
-            Engine.Run();
-            draw = StandInEngine.Draws.Draw("LineSS");
+            draw = Engine.Run().Draw("LineSS");
             Assert.Equal(((Color32)Color.white, 1f), (draw.Items<Line>()[0].startColor, draw.Items<Line>()[0].startWidth));
             Assert.Contains("AlphaFadeOut", draw.Keywords);
             Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.5f), draw.Colors["_QD_ZTestFailColor"]);
@@ -287,8 +286,7 @@ namespace QuickDraw.Tests
             Assert.Empty(StandInEngine.Draws);
 
             Script.update = () => QDraw.Point(b);
-            Engine.Run();
-            var draw = StandInEngine.Draws.Draw("Point");
+            var draw = Engine.Run().Draw("Point");
             var point = draw.Items<PointItem>().Single();
             Assert.Equal((b, -4f, (Color32)Color.white, 0u), (point.center, point.width, point.color, point.matrixIndex));
             var matrices = new Matrix4x4[1];

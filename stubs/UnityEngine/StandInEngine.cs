@@ -451,6 +451,9 @@ namespace UnityEngine
             if (!typeof(ScriptableObject).IsAssignableFrom(typeof(T)) || !System.IO.File.Exists(file + ".asset"))
                 return null;
             var asset = ScriptableObject.CreateInstance(typeof(T));
+            var pngByGuid = System.IO.Directory.EnumerateFiles(root, "*.png.meta", System.IO.SearchOption.AllDirectories).ToDictionary(
+                meta => System.IO.File.ReadLines(meta).First(line => line.StartsWith("guid: ")).Substring("guid: ".Length),
+                meta => meta.Substring(0, meta.Length - ".meta".Length));
             var references = new Dictionary<string, List<Texture2D>>();
             string name = null;
             foreach (var line in System.IO.File.ReadLines(file + ".asset"))
@@ -461,7 +464,7 @@ namespace UnityEngine
                 if (match.Groups["name"].Success)
                     references[name = match.Groups["name"].Value] = new List<Texture2D>();
                 if (match.Groups["guid"].Success)
-                    references[name].Add(LoadTexture(TextureFileByGuid(match.Groups["guid"].Value)));
+                    references[name].Add(LoadTexture(pngByGuid.GetValueOrDefault(match.Groups["guid"].Value)));
             }
             foreach (var reference in references)
             {
@@ -471,10 +474,6 @@ namespace UnityEngine
             }
             return asset as T;
         }
-
-        static string TextureFileByGuid(string guid) => System.IO.Directory.EnumerateFiles(root, "*.png.meta", System.IO.SearchOption.AllDirectories)
-            .Where(meta => System.IO.File.ReadLines(meta).Contains("guid: " + guid))
-            .Select(meta => meta.Substring(0, meta.Length - ".meta".Length)).FirstOrDefault();
 
         // Its size is read from the PNG header.
         static Texture2D LoadTexture(string file)

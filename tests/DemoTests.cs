@@ -231,6 +231,11 @@ namespace QuickDraw.Tests
             // Undistorted, every point lies on the octahedron (|x| + |y| + |z| = 1) and no segment is empty.
             Assert.True(lines.Count(l => Math.Abs(Math.Abs(l.start.x) + Math.Abs(l.start.y) + Math.Abs(l.start.z) - 1) > 0.01f) > lines.Length / 2);
             Assert.All(lines, l => Assert.InRange((l.start - l.end).magnitude, 1e-4f, 0.5f));
+
+            var demo = Find<DrunkenBunnyDemo>();
+            demo.enabled = false;
+            demo.enabled = true;
+            Assert.Equal(12 * 21, Engine.Run().Count("LineWS"));
         }
 
         [Fact]

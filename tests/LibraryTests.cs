@@ -39,6 +39,7 @@ namespace QuickDraw.Tests
             var dots = draws.Draw("BatchedPoints");
             Assert.Equal(new[] { 0f, 0.05f, 0.1f, 0.15f, 0.2f }, dots.Items<Vector3>("_Positions").Select(p => (float)Math.Round(p.x, 4)));
             Assert.All(dots.Items<ExtraItem>("_Extras"), e => Assert.Equal(-4f, e.size));
+            Assert.Equal(2000001, Engine.Frame(() => QDraw.DottedLine(Vector3.zero, new Vector3(100000, 0, 0))).Count("BatchedPoints"));
         }
 
         [Fact]
@@ -206,6 +207,12 @@ namespace QuickDraw.Tests
             Assert.All(circle, l => Assert.Equal(a.y, l.start.y, 4));
             var head = Engine.Frame(() => QDraw.Arrow(Vector3.zero, new Vector3(10, 0, 0))).Draw("LineWS").Items<Line>().Single();
             Assert.Equal((new Vector3(8, 0, 0), 0.4f, 0f), (head.start, head.startWidth, head.endWidth));
+            var shafts = Engine.Frame(() =>
+            {
+                QDraw.Arrow(a, b, QDraw.ArrowStyle.Tail);
+                QDraw.Arrow(a, b, QDraw.ArrowStyle.Middle);
+            }).Draw("LineSS").Items<Line>();
+            Assert.All(shafts, l => Assert.Equal(b, l.end));
         }
 
         [Fact]

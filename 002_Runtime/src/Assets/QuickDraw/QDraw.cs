@@ -331,12 +331,12 @@ namespace QuickDraw {
             int pointsToDrawCount = Mathf.CeilToInt(delta.magnitude / spacing);
             Vector3 step = delta / pointsToDrawCount; 
             Vector3 cursor = start;
-            var pointsToDraw = stackalloc Vector3[pointsToDrawCount + 1];
+            var pointsToDraw = new Vector3[pointsToDrawCount + 1];
             for (int i = 0; i <= pointsToDrawCount; i++) {
                 pointsToDraw[i] = cursor;
                 cursor += step;
             }
-            Points(pointsToDrawCount + 1, pointsToDraw, PointSize, color);
+            fixed (Vector3* points = pointsToDraw) Points(pointsToDrawCount + 1, points, PointSize, color);
         }
 
         #endregion
@@ -617,7 +617,7 @@ namespace QuickDraw {
 
         public static void Arrow(Vector3 start, Vector3 end, ArrowStyle arrowStyle, float headLength, float headWidth, Color32 color) {
             Vector3 headVector = (end - start).normalized * headLength;
-            Line(start, end - headVector, color);
+            Line(start, arrowStyle == ArrowStyle.Tail || arrowStyle == ArrowStyle.Middle ? end : end - headVector, color);
             switch (arrowStyle) {
                 case ArrowStyle.Default:
                     Line3D(end - headVector, end, headWidth, 0, color, color);

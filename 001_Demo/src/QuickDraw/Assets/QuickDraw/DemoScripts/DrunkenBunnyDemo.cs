@@ -158,6 +158,7 @@ namespace QuickDraw.Samples
             {
                 points.Dispose();
                 colors.Dispose();
+                cachedMesh = null;
             }
         }
 

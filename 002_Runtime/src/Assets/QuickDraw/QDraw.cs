@@ -331,7 +331,7 @@ namespace QuickDraw {
             int pointsToDrawCount = Mathf.CeilToInt(delta.magnitude / spacing);
             Vector3 step = delta / pointsToDrawCount; 
             Vector3 cursor = start;
-            var pointsToDraw = new Vector3[pointsToDrawCount + 1];
+            Span<Vector3> pointsToDraw = pointsToDrawCount < 1024 ? stackalloc Vector3[pointsToDrawCount + 1] : new Vector3[pointsToDrawCount + 1];
             for (int i = 0; i <= pointsToDrawCount; i++) {
                 pointsToDraw[i] = cursor;
                 cursor += step;

@@ -1,5 +1,3 @@
-using quaternion = UnityEngine.Quaternion;
-using vec3 = UnityEngine.Vector3;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -33,8 +31,8 @@ namespace QuickDraw.Samples
 
         Bounds bounds;
 
-        vec3 currentCenter = new vec3(0.2f, 0.1f, 24);
-        vec3 centerVelocity = vec3.zero;
+        Vector3 currentCenter = new Vector3(0.2f, 0.1f, 24);
+        Vector3 centerVelocity = Vector3.zero;
         void Update()
         {
             if (Application.isPlaying)
@@ -43,7 +41,7 @@ namespace QuickDraw.Samples
                 curveLength += step * Time.deltaTime * 100.0f;
                 curveLengthSlider.value = curveLength;
 
-                currentCenter = vec3.SmoothDamp(currentCenter, bounds.center, ref centerVelocity, 0.5f);
+                currentCenter = Vector3.SmoothDamp(currentCenter, bounds.center, ref centerVelocity, 0.5f);
             }
 
             QDraw.Matrix = transform.localToWorldMatrix;
@@ -54,14 +52,14 @@ namespace QuickDraw.Samples
 
         Bounds DrawLorenzAttractor()
         {
-            var pos = new vec3(0.1f, 0, 0);
+            var pos = new Vector3(0.1f, 0, 0);
             var prevColor = Color.clear;
-            bounds = new Bounds(pos, vec3.zero);
+            bounds = new Bounds(pos, Vector3.zero);
 
-            var step1 = curveLength;
-            while (step1 > 0)
+            var remainingLength = curveLength;
+            while (remainingLength > 0)
             {
-                vec3 next;
+                Vector3 next;
                 next.x = pos.x + step * a * (pos.y - pos.x);
                 next.y = pos.y + step * (pos.x * (b - pos.z) - pos.y);
                 next.z = pos.z + step * (pos.x * pos.y - c * pos.z);
@@ -72,7 +70,7 @@ namespace QuickDraw.Samples
                 bounds.Encapsulate(next);
                 pos = next;
                 prevColor = color;
-                step1 -= step;
+                remainingLength -= step;
             }
             QDraw.Point3D(pos, lineWidth3D * 5.0f, prevColor);
 

@@ -70,7 +70,7 @@ namespace QuickDraw.Samples
 		Vector3 targetPosition = new Vector3(0, -1.5f, 0);
 		Vector3 velocity = Vector3.zero;
 		Color iconColor = Color.yellow;
-		float c;
+		float colorOffset;
 
 		void Start()
 		{
@@ -84,7 +84,7 @@ namespace QuickDraw.Samples
 		{
 			seed = DateTime.Now.Millisecond;
 			iconColor = Color.HSVToRGB(Random.value, 1, 1);
-			c = Random.value - 0.5f;
+			colorOffset = Random.value - 0.5f;
 		}
 
 		void Update()
@@ -133,7 +133,7 @@ namespace QuickDraw.Samples
 			QDraw.Line3D(fromPosition, toPosition, lineWidth, lineColor);
 
 			Color.RGBToHSV(iconColor, out var h, out var s, out var v);
-			h += Mathf.PerlinNoise(toPosition.x * colorFrequency + c, toPosition.z * colorFrequency + c);
+			h += Mathf.PerlinNoise(toPosition.x * colorFrequency + colorOffset, toPosition.z * colorFrequency + colorOffset);
 			h = Mathf.Repeat(h, 1);
 			v *= t;
 			var color = Color.HSVToRGB(h, s, v);

@@ -130,9 +130,9 @@ namespace QuickDraw.Samples
             
             public int Compare(Vector3 a, Vector3 b)
             {
-                var sign1 = Vector3.SignedAngle(first - middle, a - middle, normal);
-                var sign2 = Vector3.SignedAngle(first - middle, b - middle, normal);
-                return sign1.CompareTo(sign2);
+                var angleA = Vector3.SignedAngle(first - middle, a - middle, normal);
+                var angleB = Vector3.SignedAngle(first - middle, b - middle, normal);
+                return angleA.CompareTo(angleB);
             }
         }
 
@@ -335,8 +335,8 @@ namespace QuickDraw.Samples
                 var end = GetRandomPosition(bounds);
                 var direction = (end - start).normalized;
                 var length = referenceScale;
-                var arrowHeadLength = referenceScale / 4;
-                QDraw.ArrowHead(end, direction, length, arrowHeadLength, wireColor);
+                var arrowHeadWidth = referenceScale / 4;
+                QDraw.ArrowHead(end, direction, length, arrowHeadWidth, wireColor);
                 DrawReferencePoint(end, "end");
                 DrawReferenceVector(end, direction * referenceScale, helpColor2, "direction");
             }

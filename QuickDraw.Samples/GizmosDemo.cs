@@ -31,7 +31,7 @@ namespace QuickDraw.Samples
 
             Vector3 spot = new Vector3(-7f, 3f, 0f);
             Vector3 step = new Vector3(2f, 0f, 0f);
-            Color   opaque = new Color(1f, 1f, 0f, 0.5f);
+            Color   translucent = new Color(1f, 1f, 0f, 0.5f);
 
             QDraw.Icon3D(0, spot, 1f);
             QDraw.Text3D("Icon3D", spot + Vector3.up, 0.25f);
@@ -46,16 +46,16 @@ namespace QuickDraw.Samples
             spot += step;
 
             QDraw.Cube(spot, Vector3.one);
-            QDraw.SolidCube(spot, Vector3.one, opaque);
+            QDraw.SolidCube(spot, Vector3.one, translucent);
             QDraw.Text3D("Cube + SolidCube", spot + Vector3.up, 0.25f);
             spot += step * 2f;
 
             QDraw.Sphere(spot, 0.5f);
-            QDraw.SolidSphere(spot, 0.5f, opaque);
+            QDraw.SolidSphere(spot, 0.5f, translucent);
             QDraw.Text3D("Sphere + SolidSphere", spot + Vector3.up, 0.25f);
             spot += step * 2f;
 
-            QDraw.SolidMesh(sampleMesh, spot, opaque);
+            QDraw.SolidMesh(sampleMesh, spot, translucent);
             QDraw.Mesh(sampleMesh, spot);
             QDraw.Text3D("Mesh + SolidMesh", spot + Vector3.up, 0.25f);
 

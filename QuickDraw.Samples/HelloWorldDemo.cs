@@ -80,21 +80,21 @@ namespace QuickDraw.Samples
             {
                 var t = (float)i / steps;
                 Vector3 pos = CalculatePosition(t);
-                var prevPos = CalculatePosition((i + 1.0f) / steps);
+                var nextPos = CalculatePosition((i + 1.0f) / steps);
                 var chasingPos = CalculatePosition((i - steps / turns) / steps);
 
                 QDraw.Color = Color.Lerp(innerColor, outerColor, t);
                 if (use3D)
                 {
                     QDraw.Point3D(pos);
-                    QDraw.Line3D(pos, prevPos);
-                    QDraw.Line3D(chasingPos, prevPos);
+                    QDraw.Line3D(pos, nextPos);
+                    QDraw.Line3D(chasingPos, nextPos);
                 }
                 else
                 {
                     QDraw.Point(pos);
-                    QDraw.Line(pos, prevPos);
-                    QDraw.Line(chasingPos, prevPos);
+                    QDraw.Line(pos, nextPos);
+                    QDraw.Line(chasingPos, nextPos);
                 }
             }
 

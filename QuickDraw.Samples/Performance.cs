@@ -268,9 +268,9 @@ namespace QuickDraw.Samples
             for (int i = 0; i < count; i++)
             {
                 var position = positionsA[i];
-                var arrow = vectorsA[i];
-                var normal = QDraw.GetArbitraryPerpendicular(arrow);
-                QDraw.Icon3D(iconIndices[i], position, arrow, normal, referenceScale, wireColor);
+                var normal = vectorsA[i];
+                var up = QDraw.GetArbitraryPerpendicular(normal);
+                QDraw.Icon3D(iconIndices[i], position, normal, up, referenceScale, wireColor);
             }
             return "Oriented Icon3D";
         }
@@ -489,9 +489,9 @@ namespace QuickDraw.Samples
             for (int i = 0; i < count; i++)
             {
                 var position = positionsA[i];
-                var normal = vectorsA[i];
-                var axis = vectorsB[i];
-                QDraw.Grid(position, normal, axis, 4, wireColor);
+                var axisA = vectorsA[i];
+                var axisB = vectorsB[i];
+                QDraw.Grid(position, axisA, axisB, 4, wireColor);
             }
             return "Grid";
         }

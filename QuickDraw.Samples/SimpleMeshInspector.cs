@@ -71,7 +71,7 @@ namespace QuickDraw.Samples
                 Vector3 pa = positions[idx0], pb = positions[idx1], pc = positions[idx2];
 
                 // Get inscribed circle
-                (Vector3 center, float radius) = GetCircumscribedCircle(ref pa, ref pb, ref pc);
+                (Vector3 center, float radius) = GetInscribedCircle(ref pa, ref pb, ref pc);
 
                 // Get normal and arc radius
                 Vector3 normal = Vector3.Cross(pa - pb, pb - pc).normalized;
@@ -120,7 +120,7 @@ namespace QuickDraw.Samples
             Text3D(index, point, textSize, vertexColor);
         }
 
-        (Vector3 center, float radius) GetCircumscribedCircle(ref Vector3 pa, ref Vector3 pb, ref Vector3 pc)
+        (Vector3 center, float radius) GetInscribedCircle(ref Vector3 pa, ref Vector3 pb, ref Vector3 pc)
         {
             float d1 = (pc - pb).magnitude;
             float d2 = (pc - pa).magnitude;

@@ -24,10 +24,10 @@ namespace QuickDraw
             extraBuffer = new NativeBuffer<BatchedPoint>();
             var stride = Marshal.SizeOf<TVertex>();
             var colorStride = Marshal.SizeOf<Color32>();
-            var stride2 = Marshal.SizeOf<BatchedPoint>();
+            var extraStride = Marshal.SizeOf<BatchedPoint>();
             positionComputeBuffer = CreateComputeBuffer(1024 * stride, stride);
             colorComputeBuffer = CreateComputeBuffer(1024 * colorStride, colorStride);
-            extraComputeBuffer = CreateComputeBuffer(1024 * stride2, stride2);
+            extraComputeBuffer = CreateComputeBuffer(1024 * extraStride, extraStride);
             RecreateMaterial();
         }
 

@@ -783,11 +783,11 @@ namespace QuickDraw {
         }
 
         public static void Cylinder(Vector3 start, Vector3 end, float radius, Color32 color) {
-            Vector3 axisAligned = end - start;
-            Circle(start, axisAligned, radius, color);
-            Circle(end, axisAligned, radius, color);
-            var rotation = Quaternion.AngleAxis(90, axisAligned.normalized);
-            var point = radius * GetArbitraryPerpendicular(axisAligned);
+            Vector3 axis = end - start;
+            Circle(start, axis, radius, color);
+            Circle(end, axis, radius, color);
+            var rotation = Quaternion.AngleAxis(90, axis.normalized);
+            var point = radius * GetArbitraryPerpendicular(axis);
             for (int i = 0; i < 4; i++) {
                 var line = rotation * point;
                 Line(start + line, end + line, color);
@@ -806,10 +806,10 @@ namespace QuickDraw {
             var startCenter = start + dir * radius;
             var endCenter = end - dir * radius;
         
-            var offset = Quaternion.AngleAxis(90, dir);
+            var rotation = Quaternion.AngleAxis(90, dir);
             var point = radius * GetArbitraryPerpendicular(dir);
             for (int i = 0; i < 4; i++) {
-                var line = offset * point;
+                var line = rotation * point;
                 Line(startCenter + line, endCenter + line, color);
                 point = line;
             }

@@ -249,7 +249,7 @@ namespace QuickDraw
                 int startIndex = vertices.Count;
 
                 const float squareSize = 1f;
-                float sprawlCorner = -squareSize / 2;
+                float columnCorner = -squareSize / 2;
                 float columnStep = squareSize / sphereSectorsPer90;
 
                 float rowCorner = -squareSize / 2;
@@ -259,7 +259,7 @@ namespace QuickDraw
                 {
                     for (int column = 0; column < sphereSectorsPer90 + 1; column++)
                     {
-                        var position = rotation * new Vector3(sprawlCorner + column * columnStep, 0,
+                        var position = rotation * new Vector3(columnCorner + column * columnStep, 0,
                                            rowCorner + row * rowStep) + translation;
                         vertices.Add(position);
                     }
@@ -310,12 +310,6 @@ namespace QuickDraw
 
             int width = icons[0].width;
             int height = icons[0].height;
-
-            for (int i = 1; i < icons.Length; i++)
-            {
-                int w = icons[i].width;
-                int h = icons[i].height;
-            }
 
             var newIconArray = new Texture2DArray(width, height, icons.Length, TextureFormat.RGBA32, false)
             {

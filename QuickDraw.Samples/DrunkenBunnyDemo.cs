@@ -169,7 +169,7 @@ namespace QuickDraw.Samples
             var segmentEndPoints = new List<Vector3>();
             var processedEdges = new List<(int indexFrom, int indexTo)>();
             void CalculateSegments(int indexFrom, int indexTo) {
-                System.Collections.Generic.IEnumerable<Vector3> GetSegmentPoints(Vector3 from, Vector3 to)
+                IEnumerable<Vector3> GetSegmentPoints(Vector3 from, Vector3 to)
                 {
                     var t = 0f;
                     var dt = 1f / divisor;

@@ -66,7 +66,7 @@ namespace QuickDraw.Samples
             var edges = new List<(int,int)>();
             var processedNodes = new List<int>() { 0 };
             var openNodes = new List<int>();
-            System.ValueTuple<int, int> FindClosestPair()
+            (int, int) FindClosestPair()
             {
                 float closestDistance = float.MaxValue;
                 int closestOpenIndex = -1;
@@ -448,8 +448,8 @@ namespace QuickDraw.Samples
 
         private void UpdateTime()
         {
-            time = UnityEngine.Time.time;
-            timeLeft -= UnityEngine.Time.deltaTime;
+            time = Time.time;
+            timeLeft -= Time.deltaTime;
             if (timeLeft < 0f) {
                 if (inTransition) {
                     timeLeft += stillTime;

@@ -181,7 +181,7 @@ namespace QuickDraw.Samples
             {
                 var framePCT = loveHateCurve.Evaluate(framePosition + currentTime);
                 var deviation = maxColorDeviation * (Mathf.PerlinNoise(framePosition * 0.2f, currentTime * 0.01f) - 0.5f);
-                var quality = Mathf.FloorToInt(Remap(0, 1, 6, 99, Mathf.PingPong(framePosition * 2, 1)));
+                var quality = Mathf.FloorToInt(Remap(0, 1, MIN_HEART_QUALITY, 99, Mathf.PingPong(framePosition * 2, 1)));
 
                 using (Push())
                 {

@@ -122,7 +122,7 @@ namespace QuickDraw.Samples
 
         IEnumerator Benchmark(Bounds bounds)
         {
-            UnityEngine.QualitySettings.vSyncCount = 0;
+            QualitySettings.vSyncCount = 0;
             var stopwatch = new Stopwatch();
             string benchmarkResult = string.Empty;
             var timeCenter = bounds.center + new Vector3(0, bounds.extents.y + 4 * titleHeight, 0);

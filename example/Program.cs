@@ -1,4 +1,4 @@
-// The start: plays Unity's part for the demos and nothing more. It registers every demo scene with the stand-in
+// The host program: plays Unity's part for the demos and nothing more. It registers every demo scene with the stand-in
 // engine, loads the named one (the Megademo loads the others), runs frames and prints, for each frame, each draw
 // (shader, pass, count) and what the scripts logged, and at the end the texts of the UI.
 //

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace QuickDraw.Tests
 {
-    // One test a demo: its scene is built by the example's own code, a few frames run, and what it drew is checked.
+    // Each demo's scene is built by the example's own code, a few frames run, and what it drew is checked.
     public class DemoTests
     {
         static T Find<T>() where T : Component => Resources.FindObjectsOfTypeAll<T>().Single();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace QuickDraw.Tests
 {
-    // One test a library job: a script's Update calls QDraw, one frame runs, and what reached the shaders is checked.
+    // A script's Update calls QDraw, one frame runs, and what reached the shaders is checked.
     public class LibraryTests
     {
         static readonly Vector3 a = new Vector3(1, 2, 3), b = new Vector3(-4, 5, 6), c = new Vector3(7, -8, 9);

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace QuickDraw.Tests
 {
-    // The rules the jobs rest on.
+    // The rules the drawing rests on: the state stack, dashes, numbers, sidedness, icon names and the noise.
     public class RuleTests
     {
         static readonly Vector3 a = new Vector3(1, 2, 3);

@@ -2,7 +2,7 @@
 // a component becomes active, Start before the first Update, Update in DefaultExecutionOrder order (only
 // [ExecuteAlways]/[ExecuteInEditMode] scripts in edit mode), coroutines, InvokeRepeating, scene loads, deferred
 // Destroy, then OnDrawGizmos and OnRenderObject. Its public members are what Unity itself would drive: they are
-// called only by the example (the start) and the tests.
+// called only by the example (the host program) and the tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -164,6 +164,7 @@ namespace QuickDraw
                 {
                     pr.Dispose();
                 }
+                matrixBuffer.Dispose();
             }
 
             primitiveRenderers = null;
@@ -210,7 +211,7 @@ namespace QuickDraw
         {
             BaseRenderer.EnsureCapacity(ref matrixComputeBuffer, Mathf.Min(matrixBuffer.Count, 65536));
 
-            matrixComputeBuffer.SetData(matrixBuffer.AsNativeArray());
+            matrixComputeBuffer.SetData(matrixBuffer.Slice(0, Mathf.Min(matrixBuffer.Count, 65536)));
             Shader.SetGlobalBuffer("_QD_Matrices", matrixComputeBuffer);
 
             Shader.SetGlobalColor("_QD_ZTestFailColor", Settings.tint);

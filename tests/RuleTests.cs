@@ -42,6 +42,15 @@ namespace QuickDraw.Tests
             Assert.Equal(new[] { new Vector3(2, 3, 3), new Vector3(1, 3, 3), a, a }, points.Select(p => matrices[p.matrixIndex].MultiplyPoint3x4(p.center)));
             Assert.Equal(new Color32[] { Color.blue, Color.blue, Color.red, Color.red }, points.Select(p => p.color));
             Assert.Equal(new[] { -9f, -9f, -4f, -4f }, points.Select(p => p.width));
+
+            // More matrices in a frame than the buffer takes: the first 65536 go up and the frame still draws.
+            draws = Engine.Frame(() =>
+            {
+                for (int i = 1; i <= 70000; i++)
+                    QDraw.Matrix = Matrix4x4.Translate(Vector3.one * i);
+                QDraw.Point(a);
+            });
+            Assert.Equal(1, draws.Count("Point"));
         }
 
         [Fact]

@@ -39,13 +39,13 @@ namespace QuickDraw.Samples
         public Vector3 InterpolatePath(float t)
         {
             t = Mathf.Clamp01(t);
-            int iA = Mathf.FloorToInt(path.Count * t);
+            int iA = Mathf.FloorToInt(pathLength * t);
             if (iA >= path.Count - 1)
                 return positions[GetPathNode(path.Count - 1)];
 
             Vector3 start = positions[GetPathNode(iA)];
             Vector3 end = positions[GetPathNode(iA + 1)];
-            return Vector3.Lerp(start, end, path.Count * t - iA);
+            return Vector3.Lerp(start, end, pathLength * t - iA);
         }
         
         static Vector3[] GenerateNodes(int count, float radius)
@@ -467,7 +467,7 @@ namespace QuickDraw.Samples
                 stillPhase = 1f - transitionPhase;
             } else {
                 transitionPhase = 0f;
-                stillPhase = stillTime - timeLeft;
+                stillPhase = 1f - timeLeft / stillTime;
             }
         }
     }

@@ -143,7 +143,8 @@ namespace QuickDraw.Samples
             {
                 timeScale = bpm / 60;
                 currentTime += Time.deltaTime * timeScale;
-                currentPosition += currentSpeed * Time.deltaTime * timeScale;
+                if (!introIsPlaying)
+                    currentPosition += currentSpeed * Time.deltaTime * timeScale;
                 bpm = Mathf.SmoothDamp(bpm, targetBpm, ref targetBpmVelocty, 0.2f);
                 beatTimeOffset = Mathf.SmoothDamp(beatTimeOffset, targetBeatTimeOffset, ref targetBeatTimeOffsetVelocty, 0.2f);
                 ApplyHeartBeatAnimation();

@@ -203,12 +203,20 @@ namespace QuickDraw.Samples
         [UsedImplicitly]
         public void NextScene()
         {
+            if (isAnimating)
+            {
+                return;
+            }
             StartCoroutine(AnimateNext());
         }
 
         [UsedImplicitly]
         public void PreviousScene()
         {
+            if (isAnimating)
+            {
+                return;
+            }
             StartCoroutine(AnimatePrevious());
         }
 

@@ -73,7 +73,7 @@ namespace QuickDraw.Samples
                 lines[i] = new Line()
                 {
                     start = positionsA[i],
-                    end = vectorsA[i] * referenceScale,
+                    end = positionsA[i] + vectorsA[i],
                     startColor = colors[i],
                     endColor = colors[i],
                     startWidth = widths[i],

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
@@ -67,6 +68,10 @@ namespace QuickDraw.Tests
                 var log = Assert.Single(StandInEngine.Log);
                 Assert.Matches(@"^Log: 0; Batched Points; \d+$", log);
                 Assert.Equal(log.Substring("Log: ".Length), File.ReadAllLines(Path.Combine(directory, "results.txt")).Single());
+
+                for (int frame = 0; frame < 3000 && !StandInEngine.Draws.Text().StartsWith("Batched Lines"); frame++)
+                    Engine.Run();
+                Assert.All(StandInEngine.Draws.Draw("LineSS").Items<Line>(), l => Assert.Equal(0.3f, (l.end - l.start).magnitude, 3));
             }
             finally
             {
@@ -269,7 +274,16 @@ namespace QuickDraw.Tests
             draws = Engine.Scene("LoveTunnel", 90);
             Assert.Contains(draws.Draw("LineSS").Items<Line>(), l => l.startColor.Equals((Color32)Color.blue));
 
-            Engine.Run(700);
+            // The tunnel speeds up through the intro's last phase and does not slow down when the intro ends.
+            var position = typeof(LoveTunnelDemo).GetField("currentPosition", BindingFlags.Instance | BindingFlags.NonPublic);
+            var positions = new float[700];
+            for (int frame = 0; frame < positions.Length; frame++)
+            {
+                Engine.Run();
+                positions[frame] = (float)position.GetValue(Find<LoveTunnelDemo>());
+            }
+            var steps = positions.Zip(positions.Skip(1), (p, next) => next - p).Where(step => step > 0).ToArray();
+            Assert.All(steps.Zip(steps.Skip(1)), pair => Assert.True(pair.Second >= 0.9f * pair.First));
             Assert.Equal(10000, StandInEngine.Draws.Count("Point"));
             Assert.True(StandInEngine.Draws.Count("Triangle") > 0);
         }
@@ -321,6 +335,16 @@ namespace QuickDraw.Tests
             Assert.Equal(9 + 90 * 2 + 3, draws.Count("Char"));
             Assert.Equal(99, draws.Draw("LineWS").Items<Line>().Count(l => l.startWidth == 0.02f));
             Assert.Equal(new uint[] { 2, 3, 4 }, draws.Draw("Icon").Items<IconItem>().Select(i => i.index)); // house, checkered-flag, bus
+
+            // Through the five seconds still: the phase runs from 0 to 1 and the bus moves every frame until the end.
+            var bus = new Vector3[297];
+            for (int frame = 0; frame < bus.Length; frame++)
+            {
+                bus[frame] = Engine.Run().Draw("Icon").Items<IconItem>().Single(i => i.index == 4).center;
+                if (frame == 147)
+                    Assert.Equal(0.5f, Find<GraphDemo>().stillPhase, 2);
+            }
+            Assert.All(bus.Zip(bus.Skip(1)), pair => Assert.NotEqual(pair.First, pair.Second));
         }
 
         [Fact]
@@ -332,6 +356,8 @@ namespace QuickDraw.Tests
             Assert.IsType<HelloWorldDemo>(input.demoBase);
             Assert.Equal("Quick Draw", StandInEngine.Draws.Text());
 
+            controller.NextScene();
+            Engine.Run(5);
             controller.NextScene();
             Engine.Run(70);
             Assert.IsType<GalleryDemo>(input.demoBase);

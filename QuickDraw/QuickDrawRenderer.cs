@@ -209,9 +209,10 @@ namespace QuickDraw
 
         private void Render()
         {
-            BaseRenderer.EnsureCapacity(ref matrixComputeBuffer, Mathf.Min(matrixBuffer.Count, 65536));
+            int matrixCount = Mathf.Min(matrixBuffer.Count, 65536);
+            BaseRenderer.EnsureCapacity(ref matrixComputeBuffer, matrixCount);
 
-            matrixComputeBuffer.SetData(matrixBuffer.Slice(0, Mathf.Min(matrixBuffer.Count, 65536)));
+            matrixComputeBuffer.SetData(matrixBuffer.Slice(0, matrixCount));
             Shader.SetGlobalBuffer("_QD_Matrices", matrixComputeBuffer);
 
             Shader.SetGlobalColor("_QD_ZTestFailColor", Settings.tint);

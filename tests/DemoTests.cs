@@ -275,12 +275,13 @@ namespace QuickDraw.Tests
             Assert.Contains(draws.Draw("LineSS").Items<Line>(), l => l.startColor.Equals((Color32)Color.blue));
 
             // The tunnel speeds up through the intro's last phase and does not slow down when the intro ends.
+            var demo = Find<LoveTunnelDemo>();
             var position = typeof(LoveTunnelDemo).GetField("currentPosition", BindingFlags.Instance | BindingFlags.NonPublic);
             var positions = new float[700];
             for (int frame = 0; frame < positions.Length; frame++)
             {
                 Engine.Run();
-                positions[frame] = (float)position.GetValue(Find<LoveTunnelDemo>());
+                positions[frame] = (float)position.GetValue(demo);
             }
             var steps = positions.Zip(positions.Skip(1), (p, next) => next - p).Where(step => step > 0).ToArray();
             Assert.All(steps.Zip(steps.Skip(1)), pair => Assert.True(pair.Second >= 0.9f * pair.First));
